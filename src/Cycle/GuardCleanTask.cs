@@ -1,0 +1,36 @@
+using Kingdee.BOS.App.Guard.Data.Writer;
+using Kingdee.BOS.App.Guard.Linq;
+using Kingdee.BOS.App.Guard.Store;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Util;
+using System;
+
+
+namespace Kingdee.BOS.App.Guard.Cycle
+{
+    public class GuardCleanTask
+    {
+        public Context Context { get; set; }
+
+        /// <summary>
+        /// 检测日志等至少保留2个月的历史记录
+        /// </summary>
+        /// <param name="ctx"></param>
+        public GuardCleanTask(Context ctx)
+        {
+            this.Context = ctx;
+        }
+        public void Run()
+        {
+            // Records are cleared for the single day two months before today, from dt up to
+            // dtBegin; for example, running on 2024-05-10 clears 2024-03-10.
+            DateTime dt = DateTime.Now.Date.AddMonths(-2);
+            DateTime dtBegin = dt.AddDays(1);
+            {
+                GuardCycleWriter gCWriter = new GuardCycleWriter(this.Context);
+                gCWriter.ClearHistroy(dt, dtBegin);
+            }
+        }
+    }
+}

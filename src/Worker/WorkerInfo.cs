@@ -1,0 +1,7 @@
+namespace Kingdee.BOS.App.Guard.Worker
+{
+    public class WorkerInfo
+    {
+        public string Id { get; set; }
+    }
+}
