@@ -1,6 +1,4 @@
 using System;
-using Kingdee.BOS.BusinessEntity;
-using Kingdee.BOS.DataCenterInfo;
 using Kingdee.BOS.Guard.Core.Log;
 using Kingdee.BOS.MC.ServiceFacade.KDServiceClient;
 using Kingdee.BOS.ProductModel;

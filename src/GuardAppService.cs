@@ -2,7 +2,6 @@ using Kingdee.BOS.App.Guard.Caller;
 using Kingdee.BOS.App.Guard.CallWorker;
 using Kingdee.BOS.App.Guard.Controller;
 using Kingdee.BOS.App.Guard.Data.Reader;
-using Kingdee.BOS.App.Guard.Device;
 using Kingdee.BOS.App.Guard.Worker;
 using Kingdee.BOS.App.Guard.App;
 using Kingdee.BOS.Guard.Contracts;
@@ -13,8 +12,6 @@ using Kingdee.BOS.Guard.Entity;
 using Kingdee.BOS.Guard.ServiceFacade.KDServiceClient;
 using System;
 using System.Collections.Generic;
-using Kingdee.BOS.App.Guard.Enum;
-using Kingdee.BOS.App.Guard.Monitor;
 using Kingdee.BOS.Guard.Core.Detection;
 using Kingdee.BOS.App.Guard.Utils;
 using Kingdee.BOS.App.Guard.Cycle;
@@ -276,6 +273,7 @@ namespace Kingdee.BOS.App.Guard
                 DetectionItemInfoService detectionItemInfoService = new DetectionItemInfoService();
                 detectionItemInfoService.Load();
             }
+            GenerateDetectLogs(ctx, callInstruction, result);
             return result;
         }
 
@@ -351,8 +349,8 @@ namespace Kingdee.BOS.App.Guard
                 result.Handle = handle;
                 result.IsCompleted = state.IsCompleted;
                 result.IsSuccessed = state.IsSuccessed;
-                result.Message = result.Message;
-                result.Code = result.Code;
+                result.Message = state.Message;
+                result.Code = state.Code;
 
                 // The worker count is decremented only once the worker reports completion.
                 if (state.IsCompleted)

@@ -1,4 +1,3 @@
-using Kingdee.BOS.AppConfigInfo;
 
 namespace Kingdee.BOS.App.Guard.App
 {

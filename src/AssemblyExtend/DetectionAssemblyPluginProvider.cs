@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Guard.AssemblyExtend
             string path = System.IO.Path.Combine(parentDirctory, "Guard", "Plugins");
             try
             {
-                IGuardCheckItemService service = ServiceProvider.Current.GetService<IGuardCheckItemService>(new Service.GuardCheckItemService());
+                IGuardCheckItemService service = ServiceProvider.Current.GetService<IGuardCheckItemService>(new GuardCheckItemService());
                 ResultInfo<string> resultInfo = service.GetCheckItemPath(new Context());
                 if (resultInfo.IsSuccessed)
                 {

@@ -4,8 +4,6 @@ using Kingdee.BOS.Guard.Entity;
 using Kingdee.BOS.Guard.Core.Log;
 using Kingdee.BOS.App.Guard.Worker;
 using Kingdee.BOS.App.Guard.Proxy;
-using Kingdee.BOS.Guard.Core.Security;
-using Kingdee.BOS.App.Guard.Configration;
 namespace Kingdee.BOS.App.Guard.CallWorker
 {
     public class AsyncSiteCallBackWorker : IWorker

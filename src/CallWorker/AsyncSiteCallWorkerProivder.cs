@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Guard.Storage;
 using Kingdee.BOS.App.Guard.Worker;
 using Kingdee.BOS.Guard.Entity;
 

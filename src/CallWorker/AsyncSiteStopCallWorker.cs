@@ -4,7 +4,6 @@ using Kingdee.BOS.Guard.Core;
 using Kingdee.BOS.App.Guard.Worker;
 using Kingdee.BOS.Guard.Core.Log;
 using Kingdee.BOS.App.Guard.Proxy;
-using Kingdee.BOS.App.Guard.Proxy.SiteListenService;
 namespace Kingdee.BOS.App.Guard.CallWorker
 {
     /// <summary>

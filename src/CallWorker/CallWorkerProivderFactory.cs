@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Guard.Guardian;
 using Kingdee.BOS.DependencyInjection;
 namespace Kingdee.BOS.App.Guard.CallWorker
 {

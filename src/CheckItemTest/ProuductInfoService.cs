@@ -1,6 +1,5 @@
 using System;
 using Kingdee.BOS.DependencyInjection;
-using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Guard.CheckItemTest

@@ -4,7 +4,6 @@ using Kingdee.BOS.Guard.Entity;
 using Kingdee.BOS.Guard.Core.Log;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.FormNs;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Permission;
 

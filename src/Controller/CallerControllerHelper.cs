@@ -4,7 +4,6 @@ using Kingdee.BOS.App.Guard.Controller;
 using Kingdee.BOS.Guard.Entity;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Guard.Core;
-using Kingdee.BOS.Guard.Core.Interface;
 
 namespace Kingdee.BOS.App.Guard.Controller
 {

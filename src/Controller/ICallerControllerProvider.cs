@@ -1,4 +1,3 @@
-using Kingdee.BOS.Extension;
 using System.Collections.Generic;
 
 namespace Kingdee.BOS.App.Guard.Controller

@@ -35,7 +35,7 @@ namespace Kingdee.BOS.App.Guard.Cycle
                     // the first caller fixes the path for this instance.
                     Assembly assembly = Assembly.GetCallingAssembly();
 
-                    string directoryFullName = new Uri(Path.GetDirectoryName(assembly.CodeBase)).LocalPath;
+                    string directoryFullName = Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
 
                     // The report folder sits beside the assembly's parent folder, not inside it.
                     var directoryInfo = Directory.GetParent(directoryFullName).FullName;
@@ -71,7 +71,7 @@ namespace Kingdee.BOS.App.Guard.Cycle
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(templatePath))
                 {
                     Assembly assembly = Assembly.GetCallingAssembly();
-                    string directoryFullName = new Uri(Path.GetDirectoryName(assembly.CodeBase)).LocalPath;
+                    string directoryFullName = Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
                     var currDir = Directory.GetParent(directoryFullName).FullName;
                     var directoryInfo = Path.Combine(currDir, "App_Data\\");
 

@@ -1,8 +1,5 @@
 using Kingdee.BOS.App.Guard.Data.Writer;
-using Kingdee.BOS.App.Guard.Linq;
-using Kingdee.BOS.App.Guard.Store;
 using Kingdee.BOS.JSON;
-using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 using System;
 

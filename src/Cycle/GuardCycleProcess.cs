@@ -13,7 +13,6 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.MessageCenter.Model;
 using Kingdee.BOS.MessageCenter.ServiceHelper;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.ServiceFacade;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;
@@ -271,7 +270,7 @@ namespace Kingdee.BOS.App.Guard.Cycle
                 guardDetectResult.DetectDetail.Add(detail);
             }
             //生成服务端详情文件地址，传入详情数据，生成详情文件，并生成文件的网页地址用于消息通知网页地址
-            ReportHtmlGenerator htmlGenerator = new ReportHtmlGenerator(ctx, guardDetectResult.DetectDetail, string.Empty);
+            DetailHtmlGenerator htmlGenerator = new DetailHtmlGenerator(ctx, guardDetectResult.DetectDetail, string.Empty);
             guardDetectResult.DetailLog = htmlGenerator.GenerateHtmlFile();
 
             // The result is persisted before it is returned, so it is stored even when no

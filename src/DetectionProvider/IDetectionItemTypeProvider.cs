@@ -1,5 +1,4 @@
 using Kingdee.BOS.DataCenterContainer;
-using Kingdee.BOS.Extension;
 using Kingdee.BOS.Guard.Core;
 
 namespace Kingdee.BOS.App.Guard.DetectionProvider

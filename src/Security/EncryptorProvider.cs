@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using Kingdee.BOS.Core.Security;
 
 namespace Kingdee.BOS.App.Guard.Security
 {

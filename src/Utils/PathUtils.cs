@@ -23,7 +23,7 @@ namespace Kingdee.BOS.App.Guard.Utils
         public static string GetLocalAppPath()
         {
             Assembly assembly = Assembly.GetCallingAssembly();
-            var localPath = new Uri(Path.GetDirectoryName(assembly.CodeBase)).LocalPath;
+            var localPath = Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
             return localPath;
         }
 
@@ -48,7 +48,7 @@ namespace Kingdee.BOS.App.Guard.Utils
             if (!HostingEnvironment.IsHosted)
             {
                 Assembly assembly = Assembly.GetCallingAssembly();
-                var localPath = new Uri(Path.GetDirectoryName(assembly.CodeBase)).LocalPath;
+                var localPath = Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
                 return localPath;
             }
             var curLocalPath = new Uri((typeof(PathUtils).Assembly).CodeBase).LocalPath;

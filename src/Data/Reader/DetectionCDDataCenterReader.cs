@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Guard.Data.DataCenter;
 using Kingdee.BOS.App.Guard.Data.Model;
 using Kingdee.BOS.App.Data;
 using System;

@@ -1,0 +1,16 @@
+namespace Kingdee.BOS.App.Guard.Security
+{
+    /// <summary>
+    /// 传输加密
+    /// </summary>
+    public interface ITranEncryptor : IEncryptor
+    {
+    }
+
+    /// <summary>
+    /// 数据加密
+    /// </summary>
+    public interface IDataEncryptor : IEncryptor
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+
+namespace Guardian
+{
+    public static class Program
+    {
+        // Guardian.exe <prefix> <dataFolder> <secret>: serves until stdin closes or reads "quit".
+        public static int Main(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.Error.WriteLine("usage: Guardian.exe <prefix, e.g. http://localhost:18090/> <dataFolder> <secret>");
+                return 2;
+            }
+            using (var server = new GuardianServer(args[0], args[1], args[2]))
+            {
+                server.Start();
+                Console.WriteLine("Guardian listening on {0} (data folder {1})", server.Prefix, Path.GetFullPath(args[1]));
+                Console.Out.Flush();
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    if (line.Trim() == "quit") break;
+                }
+            }
+            return 0;
+        }
+    }
+}
