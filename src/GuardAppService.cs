@@ -223,8 +223,6 @@ namespace Kingdee.BOS.App.Guard
                 var workerManager = WorkerManager.GetWorkerManager();
                 // 将工作者添加到工作者管理器中
                 workerManager.AddWorker(ctx, callWoker);
-                
-                WorkerCounterHelper.Decrement(ctx, callWoker);
 
 
             }

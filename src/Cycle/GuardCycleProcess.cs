@@ -120,9 +120,6 @@ namespace Kingdee.BOS.App.Guard.Cycle
                 });
                 var manager = WorkerManager.GetWorkerManager();
                 manager.AddWorker(ctx, worker);
-                // Callback workers are decremented here and then incremented below, so their
-                // counter change nets to zero. All other workers get a net +1.
-                WorkerCounterHelper.Decrement(ctx, worker);
             }
 
             WorkerCounterHelper.Increment(ctx, worker);
