@@ -152,8 +152,8 @@ namespace Kingdee.BOS.App.Guard
             {
                 LogHelper.Error(ex, "GetBuildVersionList异常.");
             }
-            // Both branches below set IsSuccessed to true. Callers have to look at Result, which
-            // stays null when the call failed or Data was empty.
+            // A call that reached the service is a success; Result stays null when Data was
+            // empty. A failed call reports failure with the service's message.
             if (apiresultInfo.IsSuccessed)
             {
                 result.IsSuccessed = true;
@@ -165,7 +165,7 @@ namespace Kingdee.BOS.App.Guard
             }
             else
             {
-                result.IsSuccessed = true;
+                result.IsSuccessed = false;
                 if (apiresultInfo.Result != null && !StringUtils.IsEmpty(apiresultInfo.Result.Message))
                 {
                     result.Message = apiresultInfo.Result.Message;

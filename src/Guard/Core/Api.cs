@@ -38,8 +38,6 @@ namespace Kingdee.BOS.Guard.Core.Api
     public class BuildVersionResult
     {
         public string versionNo { get; set; }
-
-        public string versionName { get; set; }
     }
 
     public class CheckItemVerInfo
