@@ -66,8 +66,8 @@ namespace Kingdee.BOS.App.Guard
         }
 
         /// <summary>
-        /// The returned ResultInfo is never filled in here, so callers cannot learn from it whether
-        /// the run started or succeeded.
+        /// The returned ResultInfo tells whether the detection run started; its results are
+        /// recorded when the run completes.
         /// </summary>
         public ResultInfo AutoExecuteCycle(Context ctx, string detectTypeNames)
         {
@@ -98,6 +98,8 @@ namespace Kingdee.BOS.App.Guard
             };
             CallInstruction callInstruction = process.CreateCallInstruction(allDetectItem, detectTypeNames, allDetectItemDictionary);
             AsyncWrokerStartResult asyncWrokerStartResult = process.AutoStartWorker(ctx, callInstruction);
+            result.IsSuccessed = asyncWrokerStartResult.IsSuccessed;
+            result.Message = asyncWrokerStartResult.Message;
 
             if (asyncWrokerStartResult.IsSuccessed == true)
             {

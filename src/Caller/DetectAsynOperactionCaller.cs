@@ -307,6 +307,9 @@ namespace Kingdee.BOS.App.Guard.Caller
                 ProgressHandler.SetProgressStatus(progressBar);
             }
 
+            // The threads' snapshots can land out of order, so the final list is taken from the
+            // queue once every thread has ended.
+            detectionResult.ItemResults = itemResults.ToList();
             detectionResult.IsSuccessed = true;
             result.Result = detectionResult;
             progressBar.SetEnd();

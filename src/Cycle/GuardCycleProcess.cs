@@ -457,9 +457,9 @@ namespace Kingdee.BOS.App.Guard.Cycle
             {
                 try
                 {
-                    // The status is set to Runing before detection and set to Disable ("1")
-                    // afterwards. That "1" is the status IsReady treats as completed, so it waits
-                    // 24 hours.
+                    // The status is set to Runing ("1") before detection and back to Disable
+                    // ("0", not running) afterwards, so the cycle is ready again at its next
+                    // execute time.
                     UpdateGuardCycleStatus(cycleWriter, guardExeCycle, ExecuteStatus.Runing);
                     DoAutoExecute();
                     UpdateGuardCycleStatus(cycleWriter, guardExeCycle, ExecuteStatus.Disable);
