@@ -70,7 +70,7 @@ namespace GuardHost
             Type type = Services.First(t => t.Name == parts[0]);
             MethodInfo method = type.GetMethod(parts[1]);
             var parameters = method.GetParameters().Where(p => p.ParameterType != typeof(Context)).ToArray();
-            JArray values = json.StartsWith("[") || parameters.Length != 1 ? (json.Length == 0 ? new JArray() : JArray.Parse(json)) : new JArray(JToken.Parse(json));
+            JArray values = json.Length == 0 ? new JArray() : json.StartsWith("[") || parameters.Length != 1 ? JArray.Parse(json) : new JArray(JToken.Parse(json));
             var args = method.GetParameters().Select(p => p.ParameterType == typeof(Context) ? ctx
                 : Array.IndexOf(parameters, p) < values.Count ? values[Array.IndexOf(parameters, p)].ToObject(p.ParameterType) : null).ToArray();
             return method.Invoke(Activator.CreateInstance(type), args);

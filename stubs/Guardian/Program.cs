@@ -1,3 +1,4 @@
+// Stand-in for the cloud check-item service ("Guardian"): the console entry that serves a data folder on a localhost prefix.
 using System;
 using System.IO;
 

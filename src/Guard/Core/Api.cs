@@ -233,11 +233,12 @@ namespace Kingdee.BOS.Guard.Core.Api
         }
 
         /// <summary>
-        /// 检测项目存放目录（配置 GuardCheckItemPath），未配置时为空
+        /// 检测项目存放目录（配置 GuardCheckItemPath，相对路径以程序目录为准），未配置时为空
         /// </summary>
         public static string GetCheckItemPath()
         {
-            return GetConfigValue("GuardCheckItemPath");
+            string path = GetConfigValue("GuardCheckItemPath");
+            return string.IsNullOrWhiteSpace(path) ? path : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
         }
     }
 }
