@@ -82,9 +82,19 @@ public class CallTests
         var start = service.Call(GuardEnvironment.Ctx, GuardEnvironment.Instruction("DETECT", "item-slow", true));
         Thread.Sleep(2000);
         Assert.True(service.StopCall(GuardEnvironment.Ctx, start.Handle).IsSuccessed);
-        var state = GuardEnvironment.WaitCompleted(start.Handle, 10);
+        AsyncWorkerResult state = null;
+        for (int i = 0; i < 100 && !(state != null && state.IsCompleted && IsCancelled(service.GetDetectionResult(GuardEnvironment.Ctx, start.Handle))); i++)
+        {
+            Thread.Sleep(100);
+            state = service.GetCallResult(GuardEnvironment.Ctx, start.Handle);
+        }
         Assert.True(state.IsCompleted);
         Assert.False(state.IsSuccessed);
+    }
+
+    private static bool IsCancelled(DetectionCallResult result)
+    {
+        return result != null && result.ItemResults.Any(x => x.Message == "检测已被取消。");
     }
 
     [Fact]

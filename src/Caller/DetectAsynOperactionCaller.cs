@@ -22,8 +22,8 @@ namespace Kingdee.BOS.App.Guard.Caller
     public class DetectAsynOperactionCaller : AbstractDetectOperactionCaller, IOperactionCaller, IOperactionCallValidtor, ICallerProgress
     {
         /// <summary>
-        /// Runs the requested items and always returns a successful call wrapper; per-item outcomes
-        /// and overall success are carried in the DetectionCallResult placed in Result.
+        /// Runs the requested items and returns a successful call wrapper unless the call was
+        /// stopped; per-item outcomes are carried in the DetectionCallResult placed in Result.
         /// </summary>
         public override ResultInfo<object> ExecuteItems(Context ctx, CallInstruction callInstruction, List<string> itemIds)
         {
@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.Guard.Caller
             // failed queueing) get an overtime placeholder.
             detectionResult = FillItemResult(detectionResult, itemIds);
             detectionResult.ElapsedMS = sw1.ElapsedMilliseconds;
-            result.IsSuccessed = true;
+            result.IsSuccessed = !IsStoping;
             result.Result = detectionResult;
             sw1.Stop();
             return result;
