@@ -195,7 +195,7 @@ namespace Kingdee.BOS.Guard.Core.Api
 
         private HttpWebRequest CreateRequest(string url)
         {
-            string baseUrl = KDConfiguration.Current == null ? null : KDConfiguration.Current.GetAppSettingItemValue("GuardCloudServiceUrl");
+            string baseUrl = ApiConfigurationUtils.GetConfigValue("GuardCloudServiceUrl");
             var request = (HttpWebRequest)WebRequest.Create((baseUrl ?? string.Empty).TrimEnd('/') + url);
             foreach (var head in _heads)
             {
