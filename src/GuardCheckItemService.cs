@@ -152,12 +152,17 @@ namespace Kingdee.BOS.App.Guard
             {
                 LogHelper.Error(ex, "GetBuildVersionList异常.");
             }
-            // A call that reached the service is a success; Result stays null when Data was
-            // empty. A failed call reports failure with the service's message.
+            // A call that reached the service and got Data is a success. An answer without Data, or
+            // a failed call, reports failure with the service's message.
             if (apiresultInfo.IsSuccessed)
             {
                 result.IsSuccessed = true;
-                if (apiresultInfo.Result.Data == null) return result;
+                if (apiresultInfo.Result.Data == null)
+                {
+                    result.IsSuccessed = false;
+                    result.Message = apiresultInfo.Result.Message;
+                    return result;
+                }
                 var jsonStr = KDObjectConverter.SerializeObject(apiresultInfo.Result.Data);
                 if (string.IsNullOrWhiteSpace(jsonStr)) return result;
                 var datas = KDObjectConverter.DeserializeObject<List<BuildVersionResult>>(jsonStr);

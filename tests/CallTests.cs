@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using Kingdee.BOS;
@@ -34,6 +35,7 @@ public class CallTests
         Assert.Equal(new[] { true, false, false, false }, result.ItemResults.Select(x => x.IsSuccessed));
         Assert.Equal(3, result.ItemResults[2].Code);
         Assert.Equal(1, result.ItemResults[3].Code);
+        Assert.InRange(result.ItemResults[0].BeginTime, DateTime.Now.AddMinutes(-5), result.ItemResults[0].EndTime);
     }
 
     [Fact]
@@ -76,25 +78,29 @@ public class CallTests
     }
 
     [Fact]
-    public void StopCallEndsARunningDetect()
+    public void StopCallEndsRunningDetects()
     {
         var service = new GuardAppService();
-        var start = service.Call(GuardEnvironment.Ctx, GuardEnvironment.Instruction("DETECT", "item-slow", true));
+        var asyn = service.Call(GuardEnvironment.Ctx, GuardEnvironment.Instruction("DETECT", "item-slow", true));
+        var sync = service.Call(GuardEnvironment.Ctx, GuardEnvironment.Instruction("DETECT", "item-slow,item-pass"));
         Thread.Sleep(2000);
-        Assert.True(service.StopCall(GuardEnvironment.Ctx, start.Handle).IsSuccessed);
+        Assert.True(service.StopCall(GuardEnvironment.Ctx, asyn.Handle).IsSuccessed);
+        Assert.True(service.StopCall(GuardEnvironment.Ctx, sync.Handle).IsSuccessed);
+        AssertStopped(service, asyn.Handle, result => result.ItemResults.Any(x => x.Message == "检测已被取消。"));
+        // The sync caller finishes the running item, then skips the rest.
+        AssertStopped(service, sync.Handle, result => result.ItemResults.Count == 2 && result.ItemResults[1].Code == 3);
+    }
+
+    private static void AssertStopped(GuardAppService service, string handle, Func<DetectionCallResult, bool> isFinal)
+    {
         AsyncWorkerResult state = null;
-        for (int i = 0; i < 100 && !(state != null && state.IsCompleted && IsCancelled(service.GetDetectionResult(GuardEnvironment.Ctx, start.Handle))); i++)
+        for (int i = 0; i < 250 && !(state != null && state.IsCompleted && service.GetDetectionResult(GuardEnvironment.Ctx, handle) is DetectionCallResult result && isFinal(result)); i++)
         {
             Thread.Sleep(100);
-            state = service.GetCallResult(GuardEnvironment.Ctx, start.Handle);
+            state = service.GetCallResult(GuardEnvironment.Ctx, handle);
         }
         Assert.True(state.IsCompleted);
         Assert.False(state.IsSuccessed);
-    }
-
-    private static bool IsCancelled(DetectionCallResult result)
-    {
-        return result != null && result.ItemResults.Any(x => x.Message == "检测已被取消。");
     }
 
     [Fact]

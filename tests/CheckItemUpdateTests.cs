@@ -126,6 +126,9 @@ public class CheckItemUpdateTests : IDisposable
     {
         var ctx = GuardEnvironment.Ctx;
         Assert.Equal("guardianToken不能为空", _service.GetBuildVersionList(ctx, "").Message);
+        var badVersions = _service.GetBuildVersionList(ctx, "not-a-token");
+        Assert.False(badVersions.IsSuccessed);
+        Assert.Equal("guardianToken is not valid", badVersions.Message);
         var badToken = _service.GetItems(ctx, "not-a-token", "1", "demo");
         Assert.False(badToken.IsSuccessed);
         Assert.False(string.IsNullOrEmpty(badToken.Message));

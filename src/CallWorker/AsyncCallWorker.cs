@@ -88,8 +88,8 @@ namespace Kingdee.BOS.App.Guard.CallWorker
                 Result = null,
                 Message = "call worker run is completed."
             };
-            // This uses the same pool kind (1) as DoExecute, so the entry for this handle is
-            // overwritten.
+            // This uses the same pool kind (1) as DoExecute, so the caller's final state, which is
+            // unsuccessful after a stop, later overwrites the entry for this handle.
             var workResultPool = WorkerResultPoolFactory.Instance.Create(this._ctx, 1);
             workResultPool.SetWorkerExecuteResult(this._handle, workerExecuteResultState);
             workResultPool.Refresh();

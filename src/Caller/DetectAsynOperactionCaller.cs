@@ -212,6 +212,7 @@ namespace Kingdee.BOS.App.Guard.Caller
 
                             var sw = new Stopwatch();
                             sw.Start();
+                            var beginTime = DateTime.Now;
                             var itemResult = DoItemCheck(detectionContext, detectionItemInfo, detectionItemTypeProvider);
                             if (itemResult == null)
                             {
@@ -229,6 +230,8 @@ namespace Kingdee.BOS.App.Guard.Caller
                             // Elapsed time covers only DoItemCheck, not the time the item waited
                             // in the pool queue.
                             itemResult.ElapsedMS = sw.ElapsedMilliseconds;
+                            itemResult.BeginTime = beginTime;
+                            itemResult.EndTime = DateTime.Now;
                             sw.Stop();
 
                             itemResults.Enqueue(itemResult);

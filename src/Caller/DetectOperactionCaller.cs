@@ -17,9 +17,9 @@ namespace Kingdee.BOS.App.Guard.Caller
     public class DetectOperactionCaller : AbstractDetectOperactionCaller, IOperactionCaller
     {
         /// <summary>
-        /// Runs the detection items synchronously and always returns a caller result marked
-        /// successful; per-item failures are carried inside the DetectionCallResult, not in the
-        /// outer flag.
+        /// Runs the detection items synchronously and returns a caller result marked successful
+        /// unless the call was stopped; per-item failures are carried inside the
+        /// DetectionCallResult, not in the outer flag.
         /// </summary>
         public override ResultInfo<object> ExecuteItems(Context ctx, CallInstruction callInstruction, List<string> itemIds)
         {
@@ -56,7 +56,7 @@ namespace Kingdee.BOS.App.Guard.Caller
             // Elapsed time is read before the stopwatch is stopped; the running value is the same
             // figure.
             detectionCallResult.ElapsedMS = totalStopwatch.ElapsedMilliseconds;
-            callerResult.IsSuccessed = true;
+            callerResult.IsSuccessed = !IsStoping;
             callerResult.Result = detectionCallResult;
             totalStopwatch.Stop();
             return callerResult;

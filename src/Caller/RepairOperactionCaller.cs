@@ -18,9 +18,9 @@ namespace Kingdee.BOS.App.Guard.Caller
         IOperactionCallValidtor, ICallerProgress
     {
         /// <summary>
-        /// Runs the repairs for the given ids and always returns a result marked successful;
-        /// per-item failures show up in ItemResults, and an exception from the batch is logged and
-        /// swallowed, not rethrown.
+        /// Runs the repairs for the given ids and returns a result marked successful unless the
+        /// call was stopped; per-item failures show up in ItemResults, and an exception from the
+        /// batch is logged and swallowed, not rethrown.
         /// </summary>
         public override ResultInfo<object> ExecuteItems(Kingdee.BOS.Context ctx, CallInstruction callInstruction, List<string> itemIds)
         {
@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.Guard.Caller
             // Elapsed time is read before Stop, and covers loading the item infos, the repairs and
             // the filling.
             ruleCheckItemDetectionResult.ElapsedMS = sw.ElapsedMilliseconds;
-            resultInfo.IsSuccessed = true;
+            resultInfo.IsSuccessed = !IsStoping;
             resultInfo.Result = ruleCheckItemDetectionResult;
             sw.Stop();
             sw = null;
