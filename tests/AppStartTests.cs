@@ -2,113 +2,115 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Kingdee.BOS.App.Guard;
 using Kingdee.BOS.App.Guard.AssemblyExtend;
 using Kingdee.BOS.Guard.Contracts;
 using Xunit;
 
-public class AppStartTests
+namespace Kingdee.BOS.App.Guard.Tests
 {
-    private static string RuntimeFolder
+    public class AppStartTests
     {
-        get { return Path.Combine(GuardEnvironment.CheckItemFolder, "DLLPath", "private"); }
-    }
-
-    private static int CachedItemCount
-    {
-        get { return ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos().Count; }
-    }
-
-    [Fact]
-    public void StartOnGuardPoolLoadsPluginsAndItems()
-    {
-        new GuardAppService().Start();
-        Assert.Contains(Directory.GetFiles(RuntimeFolder), f => Path.GetFileName(f).StartsWith("TestDetectors.") && f.EndsWith(".dll"));
-        Assert.NotNull(DetectionAssemblyProvider.Current.GetAssemblyContainer().GetAssembly("TestDetectors"));
-        var ids = ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos().Select(x => x.Id);
-        Assert.Equal(new[] { "item-pass", "item-fail", "item-throw", "item-slow" }, ids);
-    }
-
-    [Fact]
-    public void AsyncStartLoadsItemsInTheBackground()
-    {
-        GuardEnvironment.Set("_guardAppHandler", "async");
-        try
+        private static string RuntimeFolder
         {
-            new DetectionItemInfoService().Clear();
+            get { return Path.Combine(GuardEnvironment.CheckItemFolder, "DLLPath", "private"); }
+        }
+
+        private static int CachedItemCount
+        {
+            get { return ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos().Count; }
+        }
+
+        [Fact]
+        public void StartOnGuardPoolLoadsPluginsAndItems()
+        {
             new GuardAppService().Start();
-            for (int i = 0; i < 100 && CachedItemCount == 0; i++)
+            Assert.Contains(Directory.GetFiles(RuntimeFolder), f => Path.GetFileName(f).StartsWith("TestDetectors.") && f.EndsWith(".dll"));
+            Assert.NotNull(DetectionAssemblyProvider.Current.GetAssemblyContainer().GetAssembly("TestDetectors"));
+            var ids = ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos().Select(x => x.Id);
+            Assert.Equal(new[] { "item-pass", "item-fail", "item-throw", "item-slow" }, ids);
+        }
+
+        [Fact]
+        public void AsyncStartLoadsItemsInTheBackground()
+        {
+            GuardEnvironment.Set("_guardAppHandler", "async");
+            try
             {
-                Thread.Sleep(100);
+                new DetectionItemInfoService().Clear();
+                new GuardAppService().Start();
+                for (int i = 0; i < 100 && CachedItemCount == 0; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(4, CachedItemCount);
             }
-            Assert.Equal(4, CachedItemCount);
+            finally
+            {
+                GuardEnvironment.Set("_guardAppHandler", null);
+            }
         }
-        finally
-        {
-            GuardEnvironment.Set("_guardAppHandler", null);
-        }
-    }
 
-    [Fact]
-    public void ReloadPicksUpAnAddedPlugin()
-    {
-        GuardEnvironment.Start();
-        File.Copy(Path.Combine(GuardEnvironment.DataFolder, "plugins", "TestDetectors.dll"), Path.Combine(GuardEnvironment.CheckItemFolder, "DLLPath", "Extra.dll"), true);
-        new GuardAppService().ReloadAssebmly();
-        Assert.NotNull(DetectionAssemblyProvider.Current.GetAssemblyContainer().GetAssembly("Extra"));
-    }
+        [Fact]
+        public void ReloadPicksUpAnAddedPlugin()
+        {
+            GuardEnvironment.Start();
+            File.Copy(Path.Combine(GuardEnvironment.DataFolder, "plugins", "TestDetectors.dll"), Path.Combine(GuardEnvironment.CheckItemFolder, "DLLPath", "Extra.dll"), true);
+            new GuardAppService().ReloadAssebmly();
+            Assert.NotNull(DetectionAssemblyProvider.Current.GetAssemblyContainer().GetAssembly("Extra"));
+        }
 
-    [Fact]
-    public void AnotherPoolLoadsNoPlugins()
-    {
-        var loaded = DetectionAssemblyProvider.Current;
-        GuardEnvironment.Set("_guardWebSiteAppPoolName", "OtherPool");
-        try
+        [Fact]
+        public void AnotherPoolLoadsNoPlugins()
         {
-            DetectionAssemblyProvider.SetDetectionAssemblyProvider(new DetectionAssemblyEmptyProvider());
-            new GuardAppService().Start();
-            Assert.IsType<DetectionAssemblyEmptyProvider>(DetectionAssemblyProvider.Current);
+            var loaded = DetectionAssemblyProvider.Current;
+            GuardEnvironment.Set("_guardWebSiteAppPoolName", "OtherPool");
+            try
+            {
+                DetectionAssemblyProvider.SetDetectionAssemblyProvider(new DetectionAssemblyEmptyProvider());
+                new GuardAppService().Start();
+                Assert.IsType<DetectionAssemblyEmptyProvider>(DetectionAssemblyProvider.Current);
+            }
+            finally
+            {
+                GuardEnvironment.Set("_guardWebSiteAppPoolName", null);
+                DetectionAssemblyProvider.SetDetectionAssemblyProvider(loaded);
+            }
         }
-        finally
-        {
-            GuardEnvironment.Set("_guardWebSiteAppPoolName", null);
-            DetectionAssemblyProvider.SetDetectionAssemblyProvider(loaded);
-        }
-    }
 
-    [Fact]
-    public void DisabledGuardStartsNothing()
-    {
-        GuardEnvironment.Set("_isEnabledGurad", "false");
-        try
+        [Fact]
+        public void DisabledGuardStartsNothing()
         {
-            new DetectionItemInfoService().Clear();
-            new GuardAppService().Start();
-            Assert.Equal(0, CachedItemCount);
+            GuardEnvironment.Set("_isEnabledGurad", "false");
+            try
+            {
+                new DetectionItemInfoService().Clear();
+                new GuardAppService().Start();
+                Assert.Equal(0, CachedItemCount);
+            }
+            finally
+            {
+                GuardEnvironment.Set("_isEnabledGurad", null);
+                new DetectionItemInfoService().Load();
+            }
         }
-        finally
-        {
-            GuardEnvironment.Set("_isEnabledGurad", null);
-            new DetectionItemInfoService().Load();
-        }
-    }
 
-    [Fact]
-    public void TestRepositoryHoldsTheTwoDemoItems()
-    {
-        GuardEnvironment.Set("_guardIsTest", "true");
-        try
+        [Fact]
+        public void TestRepositoryHoldsTheTwoDemoItems()
         {
-            new DetectionItemInfoService().Load();
-            var items = ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos();
-            Assert.Equal(new[] { "testItemdId", "testItemdId2" }, items.Select(x => x.Id));
-            Assert.Equal("testItemdId2", items[1].Data["id"]);
-            Assert.Equal("Demo symptom description", items[1].Data["symptomDesc"]);
-        }
-        finally
-        {
-            GuardEnvironment.Set("_guardIsTest", null);
-            new DetectionItemInfoService().Load();
+            GuardEnvironment.Set("_guardIsTest", "true");
+            try
+            {
+                new DetectionItemInfoService().Load();
+                var items = ServiceFactory.GetDetectionItemInfoService().GetAllDetectionItemInfos();
+                Assert.Equal(new[] { "testItemdId", "testItemdId2" }, items.Select(x => x.Id));
+                Assert.Equal("testItemdId2", items[1].Data["id"]);
+                Assert.Equal("Demo symptom description", items[1].Data["symptomDesc"]);
+            }
+            finally
+            {
+                GuardEnvironment.Set("_guardIsTest", null);
+                new DetectionItemInfoService().Load();
+            }
         }
     }
 }

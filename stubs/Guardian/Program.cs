@@ -6,7 +6,9 @@ namespace Guardian
 {
     public static class Program
     {
-        // Guardian.exe <prefix> <dataFolder> <secret>: serves until stdin closes or reads "quit".
+        /// <summary>
+        /// Guardian.exe &lt;prefix&gt; &lt;dataFolder&gt; &lt;secret&gt;: serves until stdin closes.
+        /// </summary>
         public static int Main(string[] args)
         {
             if (args.Length != 3)
@@ -17,12 +19,10 @@ namespace Guardian
             using (var server = new GuardianServer(args[0], args[1], args[2]))
             {
                 server.Start();
-                Console.WriteLine("Guardian listening on {0} (data folder {1})", server.Prefix, Path.GetFullPath(args[1]));
+                Console.WriteLine("Guardian listening on {0} (data folder {1})", args[0], Path.GetFullPath(args[1]));
                 Console.Out.Flush();
-                string line;
-                while ((line = Console.ReadLine()) != null)
+                while (Console.ReadLine() != null)
                 {
-                    if (line.Trim() == "quit") break;
                 }
             }
             return 0;

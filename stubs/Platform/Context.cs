@@ -19,8 +19,6 @@ namespace Kingdee.BOS
 
         public long UserId { get; set; }
 
-        public string UserName { get; set; }
-
         public string DataCenterName { get; set; }
 
         public CultureInfo UserLocale { get; set; }

@@ -28,10 +28,6 @@ namespace Kingdee.BOS.App.Data
 
         public static IDataReader ExecuteReader(Context ctx, string sql, CommandType commandType)
         {
-            if (commandType != CommandType.Text)
-            {
-                throw new NotSupportedException("only CommandType.Text is supported: " + commandType);
-            }
             return ExecuteReader(ctx, sql);
         }
 

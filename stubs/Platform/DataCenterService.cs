@@ -5,8 +5,6 @@ namespace Kingdee.BOS.ServiceHelper
 {
     public class BusinessDataCenterInfo
     {
-        public string DBId { get; set; }
-
         public string TenantId { get; set; }
     }
 
@@ -16,7 +14,7 @@ namespace Kingdee.BOS.ServiceHelper
         public static BusinessDataCenterInfo GetBusinessDataCenterInfo(string dbId)
         {
             string tenantId = KDConfiguration.Current.GetAppSettingItemValue("TenantId");
-            return string.IsNullOrEmpty(tenantId) ? null : new BusinessDataCenterInfo { DBId = dbId, TenantId = tenantId };
+            return string.IsNullOrEmpty(tenantId) ? null : new BusinessDataCenterInfo { TenantId = tenantId };
         }
 
         /// <summary>Setting "IsPublicCloud" = "true" (default false).</summary>

@@ -6,7 +6,6 @@ namespace Kingdee.BOS
     public enum KDDbType
     {
         String,
-        Int32,
         Int64,
         DateTime,
         Date

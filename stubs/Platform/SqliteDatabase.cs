@@ -28,9 +28,9 @@ namespace Kingdee.BOS.App.Data
             "CREATE TABLE IF NOT EXISTS T_SEC_FUNCPERMISSION (FUSERID INTEGER, FOBJECTTYPEID TEXT, FPERMISSIONITEMID TEXT)",
             "CREATE TABLE IF NOT EXISTS T_BAS_SCHEDULEINFO (FID TEXT, FSCHEDULETYPEID TEXT, FSTATUS TEXT DEFAULT '0')",
             "CREATE TABLE IF NOT EXISTS T_WF_MESSAGE (FMESSAGEID TEXT, FSENDERID INTEGER, FRECEIVERID INTEGER, FTITLE TEXT, FCONTENT TEXT, FSOURCENUMBER TEXT, FLINKPKID TEXT, FCREATETIME TEXT)",
-            "INSERT OR IGNORE INTO T_SEC_USER (FUSERID, FNAME, FUSERACCOUNT, FUSERTYPE, FFORBIDSTATUS) VALUES (" + FormConst.AdministratorID + ", 'administrator', 'administrator', '1', 'A')",
+            "INSERT OR IGNORE INTO T_SEC_USER (FUSERID, FNAME, FUSERACCOUNT, FUSERTYPE, FFORBIDSTATUS) VALUES (@ADMINID, 'administrator', 'administrator', '1', 'A')",
             // The administrator holds the guard's function permission; other users only by their own rows.
-            "INSERT INTO T_SEC_FUNCPERMISSION (FUSERID, FOBJECTTYPEID, FPERMISSIONITEMID) SELECT " + FormConst.AdministratorID + ", 'CS_GUARDCLOUDSERVICE', '633aaa93a88a9d' WHERE NOT EXISTS (SELECT 1 FROM T_SEC_FUNCPERMISSION WHERE FUSERID = " + FormConst.AdministratorID + ")"
+            "INSERT INTO T_SEC_FUNCPERMISSION (FUSERID, FOBJECTTYPEID, FPERMISSIONITEMID) SELECT @ADMINID, 'CS_GUARDCLOUDSERVICE', '633aaa93a88a9d' WHERE NOT EXISTS (SELECT 1 FROM T_SEC_FUNCPERMISSION WHERE FUSERID = @ADMINID)"
         };
 
         public static string FilePath
@@ -59,7 +59,7 @@ namespace Kingdee.BOS.App.Data
             {
                 foreach (string sql in PlatformTables)
                 {
-                    Run(connection, sql);
+                    Run(connection, sql, new SqliteParameter("@ADMINID", FormConst.AdministratorID));
                 }
                 RunProjectSchema(connection);
                 _prepared.Add(path);
@@ -89,8 +89,12 @@ namespace Kingdee.BOS.App.Data
             {
                 return;
             }
-            foreach (string sql in SplitStatements(script))
+            foreach (string sql in script.Split(';'))
             {
+                if (sql.Trim().Length == 0)
+                {
+                    continue;
+                }
                 try
                 {
                     Run(connection, sql);
@@ -102,49 +106,12 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
-        /// <summary>Statements split at ";" (outside quotes) and "GO" lines; "--" comment lines dropped.</summary>
-        private static IEnumerable<string> SplitStatements(string script)
-        {
-            StringBuilder text = new StringBuilder();
-            foreach (string line in script.Replace("\r", string.Empty).Split('\n'))
-            {
-                string trimmed = line.Trim();
-                if (trimmed.StartsWith("--"))
-                {
-                    continue;
-                }
-                text.AppendLine(trimmed.Equals("GO", StringComparison.OrdinalIgnoreCase) ? ";" : line);
-            }
-            StringBuilder current = new StringBuilder();
-            bool inQuote = false;
-            foreach (char c in text.ToString())
-            {
-                if (c == '\'')
-                {
-                    inQuote = !inQuote;
-                }
-                if (c == ';' && !inQuote)
-                {
-                    if (current.ToString().Trim().Length > 0)
-                    {
-                        yield return current.ToString().Trim();
-                    }
-                    current.Clear();
-                    continue;
-                }
-                current.Append(c);
-            }
-            if (current.ToString().Trim().Length > 0)
-            {
-                yield return current.ToString().Trim();
-            }
-        }
-
-        private static void Run(SqliteConnection connection, string sql)
+        private static void Run(SqliteConnection connection, string sql, params SqliteParameter[] parameters)
         {
             using (SqliteCommand command = connection.CreateCommand())
             {
                 command.CommandText = sql;
+                command.Parameters.AddRange(parameters);
                 command.ExecuteNonQuery();
             }
         }
