@@ -81,6 +81,8 @@ namespace Kingdee.BOS.App.Guard
 
         private Thread _managePoolThread;
 
+        private readonly object _managePoolLock = new object();
+
         public string QueueThread(KDInitThreadArgs para)
         {
             return QueueThreadCore(para);
@@ -99,8 +101,15 @@ namespace Kingdee.BOS.App.Guard
 #pragma warning disable SYSLIB0006 // 类型或成员已过时
                     // Abort raises ThreadAbortException inside the work, so the normal completion
                     // path in the thread action does not run; removal and the error callback
-                    // happen here instead.
-                    thread.Abort();
+                    // happen here instead, also where the runtime cannot abort a thread.
+                    try
+                    {
+                        thread.Abort();
+                    }
+                    catch (PlatformNotSupportedException ex)
+                    {
+                        LogHelper.Error(ex, "KDGuardThreadCenter->StopThread Abort异常.");
+                    }
 #pragma warning restore SYSLIB0006 // 类型或成员已过时
                     if (threadStateArgs.ErrorCallBack != null)
                     {
@@ -262,15 +271,21 @@ namespace Kingdee.BOS.App.Guard
                     return threadStateArgs;
                 }
                 // The action removes its own entry on completion, which starts queued work; an
-                // exception in ThreadAction skips that step, and the monitor later removes the
-                // stopped thread.
+                // exception in ThreadAction is logged and the entry is removed all the same.
                 Action threadAction = () =>
                 {
                     if (para != null)
                     {
                         if (para.ThreadAction != null)
                         {
-                            para.ThreadAction();
+                            try
+                            {
+                                para.ThreadAction();
+                            }
+                            catch (Exception ex)
+                            {
+                                LogHelper.Error(ex, "KDGuardThreadCenter->ThreadAction异常.");
+                            }
                         }
                         if (!string.IsNullOrEmpty(threadId))
                         {
@@ -312,14 +327,19 @@ namespace Kingdee.BOS.App.Guard
                     // StartTime is set just before starting because the timeout is measured from
                     // it.
                     threadStateArgs.StartTime = DateTime.Now;
+                    // Added before the start, so a monitor that is about to exit sees it.
+                    _threadContainer.TryAdd(threadStateArgs.Id, threadStateArgs);
                     runStateThread.Start();
                     // A single monitor thread runs while any work is running; it exits when the
                     // container empties and is recreated on the next start.
-                    if (_managePoolThread == null || _managePoolThread.ThreadState == ThreadState.Stopped)
+                    lock (_managePoolLock)
                     {
-                        ThreadStart ts = new ThreadStart(CheckPoolThreadState);
-                        _managePoolThread = new Thread(ts);
-                        _managePoolThread.Start();
+                        if (_managePoolThread == null || _managePoolThread.ThreadState == ThreadState.Stopped)
+                        {
+                            ThreadStart ts = new ThreadStart(CheckPoolThreadState);
+                            _managePoolThread = new Thread(ts);
+                            _managePoolThread.Start();
+                        }
                     }
 
                 }
@@ -337,18 +357,14 @@ namespace Kingdee.BOS.App.Guard
             try
             {
                 string threadId = threadStateArgs.Id;
-                // Waiting work stays queued when the pool is full; it is moved only once it is
-                // running.
-                if (!string.IsNullOrWhiteSpace(threadId) && CheckThreadPoolIsRegular())
+                // Waiting work stays queued when the pool is full; the thread that takes it out of
+                // the waiting container is the only one that starts it.
+                KDThreadStateArgs oldRemove;
+                if (!string.IsNullOrWhiteSpace(threadId) && CheckThreadPoolIsRegular()
+                    && _waitingThreadContainer.TryRemove(threadId, out oldRemove))
                 {
                     result = StartThreadCore(threadStateArgs);
                     _threadContainer.TryAdd(threadId, result);
-
-                    if (_waitingThreadContainer.ContainsKey(threadId))
-                    {
-                        KDThreadStateArgs oldRemove;
-                        _waitingThreadContainer.TryRemove(threadId, out oldRemove);
-                    }
                 }
 
             }
@@ -383,11 +399,15 @@ namespace Kingdee.BOS.App.Guard
                 {
                     // Checks every 2 seconds, so a timeout may fire up to 2 seconds late.
                     Thread.Sleep(2000);
-                    if (_threadContainer == null || _threadContainer.Count == 0)
+                    lock (_managePoolLock)
                     {
-                        flag = false;
+                        if (_threadContainer == null || _threadContainer.Count == 0)
+                        {
+                            flag = false;
+                            _managePoolThread = null;
+                        }
                     }
-                    else
+                    if (flag)
                     {
                         List<string> ids = _threadContainer.Keys.ToList();
                         foreach (string id in ids)

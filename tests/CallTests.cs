@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Kingdee.BOS.App.Guard.Worker;
 using Kingdee.BOS.Guard.Entity;
+using Kingdee.BOS.Guard.Entity.KDThreadEntity;
 using Xunit;
 
 namespace Kingdee.BOS.App.Guard.Tests
@@ -151,6 +154,41 @@ namespace Kingdee.BOS.App.Guard.Tests
             {
                 GuardEnvironment.Set("_isCallAsyncLocal", null);
                 GuardEnvironment.Set("_isEnabledGuardUserWorkerCounter", null);
+            }
+        }
+
+        [Fact]
+        public void UserCounterCountsConcurrentCalls()
+        {
+            var ctx = new Context() { DBId = "counterdc", UserId = 20003 };
+            var counter = new UserWorkerCounter();
+            Parallel.For(0, 20000, i => counter.Increment(ctx, "worker"));
+            Assert.Equal(20000, counter.GetCount(ctx));
+            Parallel.For(0, 20000, i => counter.Decrement(ctx, "worker"));
+            Assert.Equal(0, counter.GetCount(ctx));
+        }
+
+        [Fact]
+        public void BackgroundWorkEndsCleanly()
+        {
+            // A detection thread whose work throws is logged and leaves the pool.
+            string packageId = Guid.NewGuid().ToString();
+            KDGuardThreadCenter.KDGuardThreadPool.QueueThread(new KDInitThreadArgs() { PackageId = packageId, ThreadAction = () => { throw new InvalidOperationException("broken item"); } });
+            for (int i = 0; i < 50 && KDGuardThreadCenter.KDGuardThreadPool.GetFirstThreadByPackageId(packageId) != null; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Null(KDGuardThreadCenter.KDGuardThreadPool.GetFirstThreadByPackageId(packageId));
+
+            // A finished async worker reports completion and can run again.
+            var done = new BlockingCollection<WorkerResult>();
+            var worker = new AsyncWorker(w => { }, done.Add);
+            for (int run = 0; run < 2; run++)
+            {
+                worker.Start();
+                Assert.True(done.TryTake(out WorkerResult result, 5000));
+                Assert.True(((AsyncResult)result).IsCompelete);
+                Assert.False(worker.IsRuning);
             }
         }
 

@@ -180,15 +180,16 @@ namespace Kingdee.BOS.App.Guard.CallWorker
             }
 
             var resultInfo = operactionCaller.ValidateParameter(this._ctx, this._callInstruction);
-            // Validation failure still marks the job completed so pollers stop waiting; no message
-            // from validation is passed on.
+            // Validation failure still marks the job completed so pollers stop waiting, with the
+            // validation's message and code.
             if (!resultInfo.IsSuccessed)
             {
                 WorkerExecuteResultState workerExecuteResultState = new WorkerExecuteResultState();
                 workerExecuteResultState.IsCompleted = true;
                 workerExecuteResultState.IsSuccessed = false;
                 workerExecuteResultState.Result = null;
-                workerExecuteResultState.Message = "call worker run is completed.";
+                workerExecuteResultState.Message = resultInfo.Message;
+                workerExecuteResultState.Code = resultInfo.Code;
                 workerResultPool.SetWorkerExecuteResult(this._handle, workerExecuteResultState);
                 workerResultPool.Refresh();
                 return;

@@ -100,8 +100,11 @@ namespace Kingdee.BOS.App.Guard.CallWorker
                 WorkerExecuteResultState<object> wes = new WorkerExecuteResultState<object>()
                 {
                     IsCompleted = true,
+                    IsSuccessed = false,
                     Result = null,
-                    Message = "call worker run is completed."
+                    Message = logValRi.Message,
+                    Handle = this._handle,
+                    Code = logValRi.Code
                 };
                 wrp.SetWorkerExecuteResult(this._handle, wes);
                 wrp.Refresh();

@@ -101,6 +101,8 @@ namespace Kingdee.BOS.App.Guard.Worker
             {
                 ex = exc;
             }
+            // The run is over, so the worker can be started again.
+            _runflag = false;
             if (CallBack != null)
             {
                 AsyncResult asynResult = new AsyncResult(true);

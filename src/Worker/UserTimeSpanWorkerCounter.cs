@@ -71,6 +71,7 @@ namespace Kingdee.BOS.App.Guard.Worker
     {
         private TimeSpan _timeSpan;
         private DateTime _lastClearTime;
+        private readonly object _lockobj = new object();
 
         /// <summary>
         /// A zero or negative span is ignored and the configured or default window stays in force;
@@ -156,20 +157,13 @@ namespace Kingdee.BOS.App.Guard.Worker
         }
 
         /// <summary>
-        /// Creates the user's entry on first use. If another thread adds first, TryAdd fails and
-        /// the local instance that is returned is not the one stored, so writes to it are lost.
+        /// Creates the user's entry on first use. If another thread adds first, its entry is the
+        /// one returned, so every caller writes to the stored instance.
         /// </summary>
         public WorkerTimeStateContainer GetOrAddCountContainer(Context ctx, long userId)
         {
             var container = GetUserCountContainer(ctx);
-            WorkerTimeStateContainer userCountContainer = null;
-            if (!container.TryGetValue(userId, out userCountContainer))
-            {
-                userCountContainer = new WorkerTimeStateContainer();
-                container.TryAdd(userId, userCountContainer);
-            }
-
-            return userCountContainer;
+            return container.GetOrAdd(userId, key => new WorkerTimeStateContainer());
         }
 
         /// <summary>
@@ -178,14 +172,18 @@ namespace Kingdee.BOS.App.Guard.Worker
         /// </summary>
         public ConcurrentDictionary<long, WorkerTimeStateContainer> GetUserCountContainer(Context ctx)
         {
-            var container = base.Get(ctx);
-            if (container == null)
+            // Locked, so two first calls for a data centre keep one dictionary.
+            lock (_lockobj)
             {
-                container = new ConcurrentDictionary<long, WorkerTimeStateContainer>();
-                base.AddOrUpdate(ctx, container);
-            }
+                var container = base.Get(ctx);
+                if (container == null)
+                {
+                    container = new ConcurrentDictionary<long, WorkerTimeStateContainer>();
+                    base.AddOrUpdate(ctx, container);
+                }
 
-            return container;
+                return container;
+            }
         }
     }
 

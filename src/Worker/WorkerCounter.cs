@@ -113,23 +113,16 @@ namespace Kingdee.BOS.App.Guard.Worker
     /// </summary>
     public class UserWorkerCountContainer : DataCenterContainer<ConcurrentDictionary<long, int>>
     {
+        private readonly object _lockobj = new object();
+
         public void Increment(Context ctx)
         {
             var userId = ctx.UserId;
             var container = GetUserCountContainer(ctx);
             if (container != null)
             {
-                int count;
-                var newCount = 1;
-                // Read, remove and re-add are not atomic, so concurrent increments for the same
-                // user can overwrite each other and lose counts.
-                if (container.TryGetValue(userId, out count))
-                {
-                    newCount = count + 1;
-                    container.TryRemove(userId, out count);
-                }
-
-                container.TryAdd(userId, newCount);
+                // One atomic update, so concurrent increments for the same user are all counted.
+                container.AddOrUpdate(userId, 1, (key, count) => count + 1);
             }
         }
 
@@ -151,30 +144,26 @@ namespace Kingdee.BOS.App.Guard.Worker
             var container = GetUserCountContainer(ctx);
             if (container != null)
             {
-                int count;
                 // Decrementing a user with no entry stores 0. A user already at 0 goes to -1;
-                // nothing clamps the value.
-                var newCount = 0;
-                if (container.TryGetValue(userId, out count))
-                {
-                    newCount = count - 1;
-                    container.TryRemove(userId, out count);
-                }
-
-                container.TryAdd(userId, newCount);
+                // nothing clamps the value. The update is atomic, as in Increment.
+                container.AddOrUpdate(userId, 0, (key, count) => count - 1);
             }
         }
 
         public ConcurrentDictionary<long, int> GetUserCountContainer(Context ctx)
         {
-            var container = base.Get(ctx);
-            if (container == null)
+            // Locked, so two first calls for a data centre keep one dictionary.
+            lock (_lockobj)
             {
-                container = new ConcurrentDictionary<long, int>();
-                base.AddOrUpdate(ctx, container);
-            }
+                var container = base.Get(ctx);
+                if (container == null)
+                {
+                    container = new ConcurrentDictionary<long, int>();
+                    base.AddOrUpdate(ctx, container);
+                }
 
-            return container;
+                return container;
+            }
         }
     }
 
