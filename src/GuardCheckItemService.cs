@@ -152,15 +152,15 @@ namespace Kingdee.BOS.App.Guard
             {
                 LogHelper.Error(ex, "GetBuildVersionList异常.");
             }
-            // A call that reached the service and got Data is a success. An answer without Data, or
-            // a failed call, reports failure with the service's message.
+            // A call that reached the service and got Data is a success. An answer without a body or
+            // Data, or a failed call, reports failure with the service's message.
             if (apiresultInfo.IsSuccessed)
             {
                 result.IsSuccessed = true;
-                if (apiresultInfo.Result.Data == null)
+                if (apiresultInfo.Result == null || apiresultInfo.Result.Data == null)
                 {
                     result.IsSuccessed = false;
-                    result.Message = apiresultInfo.Result.Message;
+                    result.Message = apiresultInfo.Result == null ? "Result is null" : apiresultInfo.Result.Message;
                     return result;
                 }
                 var jsonStr = KDObjectConverter.SerializeObject(apiresultInfo.Result.Data);
@@ -278,13 +278,15 @@ namespace Kingdee.BOS.App.Guard
                 int page = 1;
                 //增加控制分页
                 int pageSize = 30; //默认大小
-                // GuardMaxLoadCount overrides the default page size of 30. The same value is also
-                // the "full page" size that the loop condition tests against.
+                // GuardMaxLoadCount overrides the default page size of 30; a value that does not
+                // parse or is not above 0 keeps 30. The same value is also the "full page" size
+                // that the loop condition tests against.
                 string countStr = ApiConfigurationUtils.GetConfigValue("GuardMaxLoadCount");
                 if (!string.IsNullOrEmpty(countStr))
                 {
                     int.TryParse(countStr, out pageSize);
                 }
+                pageSize = pageSize <= 0 ? 30 : pageSize;
                 var maxCount = pageSize;
                 // Paging goes on while the last page came back full. With pageSize 30 and 72 items
                 // the requests return 30, 30 and 12 items, so there are three calls. When the
@@ -417,9 +419,10 @@ namespace Kingdee.BOS.App.Guard
             ResultInfo<GuardianTokenResult> tokenResultInfo = GetToken(ctx);
             if (!tokenResultInfo.IsSuccessed)
             {
-                // Code 1 with no message marks a token failure. The block after this one can only
-                // be reached with a null Result.
+                // Code 1 with the token call's message marks a token failure. The block after this
+                // one can only be reached with a null Result.
                 result.Code = 1;
+                result.Message = tokenResultInfo.Message;
                 return result;
             }
             if (!tokenResultInfo.IsSuccessed || tokenResultInfo.Result == null)
@@ -712,7 +715,7 @@ namespace Kingdee.BOS.App.Guard
         }
         /// <summary>
         /// This downloads the components of the given items into DLLPath under dirPath. It fails on
-        /// the first component that cannot be fetched or has an empty stream.
+        /// the first component that cannot be fetched, has an empty stream or a wrong sign.
         /// </summary>
         ResultInfo DownLoadFile(Context ctx, string guardianToken, List<CheckItemResult> checkItems, string dirPath)
         {
@@ -797,13 +800,16 @@ namespace Kingdee.BOS.App.Guard
                                 // so hex letters from either side may differ in case.
                                 string currentSign1 = KDHMACSHA256SignUtil.HMACSHA256Sign(buffer, secret);
 
-                                // A file with a missing or mismatched signature is logged and
-                                // skipped. The loop carries on, and the method can still report
-                                // success with that file absent from the DLL folder.
+                                // A file with a missing or mismatched signature is logged and fails
+                                // the whole download, so the new versions are not recorded and the
+                                // next update fetches it again.
                                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(fileSign) || !StringUtils.EqualsIgnoreCase(fileSign, currentSign1))
                                 {
                                     LogHelper.Info(true, "gruad upgrad checkitem DownLoadFile {0} is failed.Stream is Tampered ", fileName);
-                                    continue;
+                                    result.IsSuccessed = false;
+                                    errorInfo += string.Format("Load fileName:{0} error:Stream is Tampered", fileName);
+                                    result.Message = errorInfo;
+                                    return result;
                                 }
                                 // The DLL folder was emptied at the start of this method, so each
                                 // file name written here starts from a fresh file.

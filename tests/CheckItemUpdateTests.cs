@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using Guardian;
 using Kingdee.BOS.JSON;
 using Xunit;
@@ -93,8 +95,10 @@ namespace Kingdee.BOS.App.Guard.Tests
             GuardEnvironment.Set("BAS_GUARDCLOUDSERVICESECRET", "another-secret");
             try
             {
-                _service.InnerUpdateCheckItemInfo(GuardEnvironment.Ctx);
+                var update = _service.InnerUpdateCheckItemInfo(GuardEnvironment.Ctx);
+                Assert.False(update.IsSuccessed);
                 Assert.False(File.Exists(LiveDll));
+                Assert.Equal("0.0", _service.GetCurtCheckItemVerInfo(GuardEnvironment.Ctx).Result);
             }
             finally
             {
@@ -120,6 +124,14 @@ namespace Kingdee.BOS.App.Guard.Tests
             Assert.Equal(new FileInfo(Path.Combine(_serverData, "files", "TestDetectors.dll")).Length, file.Result.FileStream.Length);
             Assert.Equal(Path.Combine(_checkItems, "CheckItemPath", "DLLPath"), _service.GetCheckItemPath(ctx).Result);
             Assert.Equal("", _service.GetCurtCheckItemInfo(ctx).Result);
+
+            // A page size that is not above 0 keeps the default of 30.
+            GuardEnvironment.Set("GuardMaxLoadCount", "0");
+            int count = 0;
+            var paging = new Thread(() => count = _service.GetItems(ctx, token.Result.token, version, "demo").Result.Count) { IsBackground = true };
+            paging.Start();
+            Assert.True(paging.Join(10000));
+            Assert.Equal(3, count);
         }
 
         [Fact]
@@ -136,6 +148,19 @@ namespace Kingdee.BOS.App.Guard.Tests
             GuardEnvironment.Set("GuardCloudServiceUrl", "http://localhost:" + GuardEnvironment.FreePort() + "/");
             Assert.False(_service.GetBuildVersionList(ctx, "any-token").IsSuccessed);
             Assert.False(_service.GetToken(ctx).IsSuccessed);
+
+            // A service that answers with an empty body.
+            string prefix = "http://localhost:" + GuardEnvironment.FreePort() + "/";
+            using (var empty = new HttpListener())
+            {
+                empty.Prefixes.Add(prefix);
+                empty.Start();
+                empty.BeginGetContext(ar => empty.EndGetContext(ar).Response.Close(), null);
+                GuardEnvironment.Set("GuardCloudServiceUrl", prefix);
+                var noBody = _service.GetBuildVersionList(ctx, "any-token");
+                Assert.False(noBody.IsSuccessed);
+                Assert.Equal("Result is null", noBody.Message);
+            }
         }
     }
 }

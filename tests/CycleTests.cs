@@ -177,6 +177,8 @@ namespace Kingdee.BOS.App.Guard.Tests
                     new SqlParam("@OLD", KDDbType.String, ids[0]), new SqlParam("@NEW", KDDbType.String, ids[1]));
                 Assert.Equal(new[] { ids[1] }, left);
             }
+            new WorkerResultWriter(Ctx).Delete(ids[1]);
+            Assert.Empty(Column("SELECT FID FROM T_BAS_GUARWORKERRESULT WHERE FWORKERID=@FID", "FID", new SqlParam("@FID", KDDbType.String, ids[1])));
         }
     }
 }

@@ -41,6 +41,7 @@ namespace Kingdee.BOS.App.Guard.Cycle
                     {
                         onSuccess(result);
                         timer.Dispose();
+                        return;
                     }
                 }
                 catch (Exception ex)
@@ -48,10 +49,15 @@ namespace Kingdee.BOS.App.Guard.Cycle
                     // The first exception ends polling at once, with no retry.
                     onFailure(ex);
                     timer.Dispose();
+                    return;
                 }
 
                 iterations++;
-            }, null, 0, 5000); // 5秒间隔
+                // The next tick is armed only when this one has ended, so ticks never overlap.
+                timer.Change(5000, Timeout.Infinite); // 5秒间隔
+            }, null, Timeout.Infinite, Timeout.Infinite);
+            // Started once the timer is assigned, so the first tick can dispose it.
+            timer.Change(0, Timeout.Infinite);
         }
     }
 }

@@ -20,10 +20,11 @@ namespace Kingdee.BOS.App.Guard.Cycle
         }
         public void Run()
         {
-            // Records are cleared for the single day two months before today, from dt up to
-            // dtBegin; for example, running on 2024-05-10 clears 2024-03-10.
-            DateTime dt = DateTime.Now.Date.AddMonths(-2);
-            DateTime dtBegin = dt.AddDays(1);
+            // Records are cleared for the days two months back that yesterday's run did not reach,
+            // from dt up to dtBegin; for example, running on 2024-05-10 clears 2024-03-10, and
+            // running on 2024-03-01 clears 2023-12-30 to 2024-01-01.
+            DateTime dt = DateTime.Now.Date.AddDays(-1).AddMonths(-2).AddDays(1);
+            DateTime dtBegin = DateTime.Now.Date.AddMonths(-2).AddDays(1);
             {
                 GuardCycleWriter gCWriter = new GuardCycleWriter(this.Context);
                 gCWriter.ClearHistroy(dt, dtBegin);

@@ -147,7 +147,7 @@ namespace Kingdee.BOS.App.Guard.Cycle
                 defResult.Handle = worker.Id;
                 defResult.IsSuccessed = true;
             }
-            LoggerWithContext.Info(ctx, "AutoStartWorker end.ope:{0}", callInstruction.Ope);
+            LoggerWithContext.Info(ctx, "GUARD", string.Format("AutoStartWorker end.ope:{0}", callInstruction.Ope));
             return defResult;
         }
 
@@ -464,12 +464,13 @@ namespace Kingdee.BOS.App.Guard.Cycle
                     DoAutoExecute();
                     UpdateGuardCycleStatus(cycleWriter, guardExeCycle, ExecuteStatus.Disable);
                     // The next execute time is written only after a run that does not throw. On an
-                    // exception, the status and time updates that had not yet run are skipped.
+                    // exception the status becomes Failed ("2"), so the cycle is ready again.
                     UpdateGuardCycleExecuteTime(cycleWriter, guardExeCycle);
                 }
                 catch (Exception ex)
                 {
                     Kingdee.BOS.Log.Logger.Error("GUARD", string.Format("GuardAutoExecute ERROR:{0}", ex.Message), ex);
+                    UpdateGuardCycleStatus(cycleWriter, guardExeCycle, ExecuteStatus.Failed);
                 }
             }
         }

@@ -25,9 +25,13 @@ namespace Kingdee.BOS.App.Guard.Utils
                 if (itemArrays.Length > 0 && allDetectItem != null)
                 {
                     Dictionary<string, DetectionItemInfo> all = allDetectItem.ToDictionary(detectItem => detectItem.Id);
-                    // Throws KeyNotFoundException if the first id is not among the items, and
-                    // ToDictionary throws on duplicate ids.
-                    return ObjectUtils.GetString(all[itemArrays[0]].Data["checkCategoryDesc"]);
+                    // A first id that is not among the items gives an empty name, and ToDictionary
+                    // throws on duplicate ids.
+                    DetectionItemInfo firstItem;
+                    if (all.TryGetValue(itemArrays[0], out firstItem))
+                    {
+                        return ObjectUtils.GetString(firstItem.Data["checkCategoryDesc"]);
+                    }
                 }
             }
             return string.Empty;

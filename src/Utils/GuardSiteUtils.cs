@@ -43,7 +43,7 @@ namespace Kingdee.BOS.App.Guard.Utils
                 int port = request.Url.Port;
                 if (port != 80)
                 {
-                    defaultUrl = String.Format("http://localhost:{0}/K3Cloud/", port);
+                    defaultUrl = String.Format("{0}://localhost:{1}/K3Cloud/", request.Url.Scheme, port);
                 }
             }
             if (KDConfiguration.Current != null)

@@ -86,17 +86,14 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
         }
         public void Clear()
         {
-            // The window covers rows created between 48 and 24 hours ago. For example, a run at
-            // 12:00 on day 3 deletes rows from 12:00 on day 1 to 12:00 on day 2.
-            DateTime dtStart = DateTime.Now.AddDays(-2);
+            // Deletes the rows created more than 24 hours ago. For example, a run at 12:00 on day 3
+            // deletes every row up to 12:00 on day 2, however long Clear has not run.
             DateTime dtEnd = DateTime.Now.AddDays(-1);
 
 
-            // Rows newer than a day and rows older than two days are kept by this statement, so it
-            // only trims the window.
-            string strSQL = @"DELETE FROM T_BAS_GUARDDETECTIONCOMMAND WHERE FCREATETIME >= @FSTARTTIME AND FCREATETIME <= @FENDTIME";
+            // Rows newer than a day are kept.
+            string strSQL = @"DELETE FROM T_BAS_GUARDDETECTIONCOMMAND WHERE FCREATETIME <= @FENDTIME";
             var sqlParameters = new List<SqlParam>();
-            sqlParameters.Add(new SqlParam("@FSTARTTIME", KDDbType.DateTime, dtStart));
             sqlParameters.Add(new SqlParam("@FENDTIME", KDDbType.DateTime, dtEnd));
             DBUtils.Execute(Context, strSQL, sqlParameters);
 

@@ -195,8 +195,7 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
             string resultId = iDbservice.GetSequenceString(1).FirstOrDefault();
             List<SqlParam> paramResult = new List<SqlParam>();
             paramResult.Add(new SqlParam("@FID", KDDbType.String, resultId));
-            // Bound as Date, not DateTime, while detail times use DateTime.
-            paramResult.Add(new SqlParam("@FDETECTTIME", KDDbType.Date, detectResult.DetectTime));
+            paramResult.Add(new SqlParam("@FDETECTTIME", KDDbType.DateTime, detectResult.DetectTime));
             paramResult.Add(new SqlParam("@FDETECTTYPENAME", KDDbType.String, detectResult.DetectTypeName));
             paramResult.Add(new SqlParam("@FEXECUTETYPE", KDDbType.String, detectResult.ExecuteType));
             paramResult.Add(new SqlParam("@FRESULT", KDDbType.String, detectResult.Result));

@@ -74,10 +74,10 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
 
         public void Delete(string workerId)
         {
-            string sql = "DELETE FROM T_BAS_GUARWORKERRESULT WHERE FTASKID = @FTASKID";
+            string sql = "DELETE FROM T_BAS_GUARWORKERRESULT WHERE FWORKERID = @FWORKERID";
 
             List<SqlParam> sqlParams = new List<SqlParam>();
-            sqlParams.Add(new SqlParam("@FTASKID", KDDbType.String, workerId));
+            sqlParams.Add(new SqlParam("@FWORKERID", KDDbType.String, workerId));
 
             DBUtils.Execute(this.Context, sql, sqlParams);
         }

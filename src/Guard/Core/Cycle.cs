@@ -17,12 +17,13 @@ namespace Kingdee.BOS.Guard.Core.Cycle
     }
 
     /// <summary>
-    /// 执行周期状态：0 未运行（初始），1 运行中
+    /// 执行周期状态：0 未运行（初始），1 运行中，2 失败
     /// </summary>
     public enum ExecuteStatus
     {
         Disable = 0,
         Runing = 1,
+        Failed = 2,
     }
 
     /// <summary>
