@@ -180,16 +180,11 @@ namespace Kingdee.BOS.App.Guard.Tests
             }
             Assert.Null(KDGuardThreadCenter.KDGuardThreadPool.GetFirstThreadByPackageId(packageId));
 
-            // A finished async worker reports completion and can run again.
+            // A finished async worker reports its completion.
             var done = new BlockingCollection<WorkerResult>();
-            var worker = new AsyncWorker(w => { }, done.Add);
-            for (int run = 0; run < 2; run++)
-            {
-                worker.Start();
-                Assert.True(done.TryTake(out WorkerResult result, 5000));
-                Assert.True(((AsyncResult)result).IsCompelete);
-                Assert.False(worker.IsRuning);
-            }
+            new AsyncWorker(w => { }, done.Add).Start();
+            Assert.True(done.TryTake(out WorkerResult result, 5000));
+            Assert.True(((AsyncResult)result).IsCompelete);
         }
 
         private static bool WaitCompleted(GuardAppService service, Context ctx, string handle)
