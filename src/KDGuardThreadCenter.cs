@@ -240,8 +240,7 @@ namespace Kingdee.BOS.App.Guard
                 // until a slot frees up. The count check and the add are not atomic.
                 if (CheckThreadPoolIsRegular())
                 {
-                    var resultArgs = StartThreadCore(threadStateArgs);
-                    _threadContainer.TryAdd(guitId, resultArgs);
+                    StartThreadCore(threadStateArgs);
                 }
                 else
                 {
@@ -364,7 +363,6 @@ namespace Kingdee.BOS.App.Guard
                     && _waitingThreadContainer.TryRemove(threadId, out oldRemove))
                 {
                     result = StartThreadCore(threadStateArgs);
-                    _threadContainer.TryAdd(threadId, result);
                 }
 
             }

@@ -71,7 +71,6 @@ namespace Kingdee.BOS.App.Guard.Worker
     {
         private TimeSpan _timeSpan;
         private DateTime _lastClearTime;
-        private readonly object _lockobj = new object();
 
         /// <summary>
         /// A zero or negative span is ignored and the configured or default window stays in force;
@@ -172,18 +171,8 @@ namespace Kingdee.BOS.App.Guard.Worker
         /// </summary>
         public ConcurrentDictionary<long, WorkerTimeStateContainer> GetUserCountContainer(Context ctx)
         {
-            // Locked, so two first calls for a data centre keep one dictionary.
-            lock (_lockobj)
-            {
-                var container = base.Get(ctx);
-                if (container == null)
-                {
-                    container = new ConcurrentDictionary<long, WorkerTimeStateContainer>();
-                    base.AddOrUpdate(ctx, container);
-                }
-
-                return container;
-            }
+            // One atomic get-or-add, so two first calls for a data centre keep one dictionary.
+            return base.GetOrAdd(ctx.DBId, () => new ConcurrentDictionary<long, WorkerTimeStateContainer>());
         }
     }
 

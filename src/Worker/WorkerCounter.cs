@@ -113,8 +113,6 @@ namespace Kingdee.BOS.App.Guard.Worker
     /// </summary>
     public class UserWorkerCountContainer : DataCenterContainer<ConcurrentDictionary<long, int>>
     {
-        private readonly object _lockobj = new object();
-
         public void Increment(Context ctx)
         {
             var userId = ctx.UserId;
@@ -152,18 +150,8 @@ namespace Kingdee.BOS.App.Guard.Worker
 
         public ConcurrentDictionary<long, int> GetUserCountContainer(Context ctx)
         {
-            // Locked, so two first calls for a data centre keep one dictionary.
-            lock (_lockobj)
-            {
-                var container = base.Get(ctx);
-                if (container == null)
-                {
-                    container = new ConcurrentDictionary<long, int>();
-                    base.AddOrUpdate(ctx, container);
-                }
-
-                return container;
-            }
+            // One atomic get-or-add, so two first calls for a data centre keep one dictionary.
+            return base.GetOrAdd(ctx.DBId, () => new ConcurrentDictionary<long, int>());
         }
     }
 
