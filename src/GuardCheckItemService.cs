@@ -798,12 +798,12 @@ namespace Kingdee.BOS.App.Guard
                                 // The key comes from the encrypted configuration entry
                                 // BAS_GUARDCLOUDSERVICESECRET. The comparison below ignores case,
                                 // so hex letters from either side may differ in case.
-                                string currentSign1 = KDHMACSHA256SignUtil.HMACSHA256Sign(buffer, secret);
+                                string currentSign = KDHMACSHA256SignUtil.HMACSHA256Sign(buffer, secret);
 
                                 // A file with a missing or mismatched signature is logged and fails
                                 // the whole download, so the new versions are not recorded and the
                                 // next update fetches it again.
-                                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(fileSign) || !StringUtils.EqualsIgnoreCase(fileSign, currentSign1))
+                                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(fileSign) || !StringUtils.EqualsIgnoreCase(fileSign, currentSign))
                                 {
                                     LogHelper.Info(true, "gruad upgrad checkitem DownLoadFile {0} is failed.Stream is Tampered ", fileName);
                                     result.IsSuccessed = false;

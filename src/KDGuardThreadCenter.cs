@@ -392,8 +392,8 @@ namespace Kingdee.BOS.App.Guard
         {
             try
             {
-                bool flag = true;
-                while (flag)
+                bool isMonitoring = true;
+                while (isMonitoring)
                 {
                     // Checks every 2 seconds, so a timeout may fire up to 2 seconds late.
                     Thread.Sleep(2000);
@@ -401,11 +401,11 @@ namespace Kingdee.BOS.App.Guard
                     {
                         if (_threadContainer == null || _threadContainer.Count == 0)
                         {
-                            flag = false;
+                            isMonitoring = false;
                             _managePoolThread = null;
                         }
                     }
-                    if (flag)
+                    if (isMonitoring)
                     {
                         List<string> ids = _threadContainer.Keys.ToList();
                         foreach (string id in ids)

@@ -38,8 +38,8 @@ namespace Kingdee.BOS.App.Guard.Caller
                 return result;
             }
 
-            var sw1 = new Stopwatch();
-            sw1.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             DetectionCallResult detectionResult = null;
             var detectionItemInfos = new DetectionItemInfoService().GetDetectionItemInfos(itemIds);
             // Exceptions from the run are logged, not rethrown, so the caller still gets one
@@ -63,10 +63,10 @@ namespace Kingdee.BOS.App.Guard.Caller
             // Reorders results to match itemIds; ids whose worker never reported (timeout, stop,
             // failed queueing) get an overtime placeholder.
             detectionResult = FillItemResult(detectionResult, itemIds);
-            detectionResult.ElapsedMS = sw1.ElapsedMilliseconds;
+            detectionResult.ElapsedMS = totalStopwatch.ElapsedMilliseconds;
             result.IsSuccessed = !IsStoping;
             result.Result = detectionResult;
-            sw1.Stop();
+            totalStopwatch.Stop();
             return result;
         }
 

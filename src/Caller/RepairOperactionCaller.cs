@@ -97,32 +97,32 @@ namespace Kingdee.BOS.App.Guard.Caller
                 detectionCallResult.ItemResults = resultList;
             }
 
-            List<ItemRepairResult> ts2 = new List<ItemRepairResult>();
+            List<ItemRepairResult> itemResults = new List<ItemRepairResult>();
 
             foreach (var itemId in itemIds)
             {
-                var item1 = resultList.FirstOrDefault(c => c.Id == itemId);
+                var itemResult = resultList.FirstOrDefault(c => c.Id == itemId);
                 // No result for this id, because it was never run or was not returned by the item
                 // info lookup; it is reported as Code 3.
-                if (item1 == null)
+                if (itemResult == null)
                 {
-                    item1 = new ItemRepairResult();
-                    item1.Id = itemId;
-                    item1.IsSuccessed = false;
-                    item1.Status = -1;
-                    item1.Code = 3;
-                    item1.Message = "the detection type name is empty.";
+                    itemResult = new ItemRepairResult();
+                    itemResult.Id = itemId;
+                    itemResult.IsSuccessed = false;
+                    itemResult.Status = -1;
+                    itemResult.Code = 3;
+                    itemResult.Message = "the detection type name is empty.";
                 }
                 // IsPartSuccessed is only ever cleared here, never set; its starting value comes
                 // from RepairCallResult.
-                if (!item1.IsSuccessed)
+                if (!itemResult.IsSuccessed)
                 {
                     detectionCallResult.IsPartSuccessed = false;
                 }
-                ts2.Add(item1);
+                itemResults.Add(itemResult);
             }
 
-            detectionCallResult.ItemResults = ts2;
+            detectionCallResult.ItemResults = itemResults;
             return detectionCallResult;
         }
 
@@ -213,13 +213,13 @@ namespace Kingdee.BOS.App.Guard.Caller
             // lookup is made for it.
             if (StringUtils.IsEmpty(detectionItemInfo.RepairTypeName))
             {
-                ItemRepairResult itemResultFL = new ItemRepairResult();
-                itemResultFL.Id = detectionItemInfo.Id;
-                itemResultFL.IsSuccessed = false;
-                itemResultFL.Status = -1;
-                itemResultFL.Code = 3;
-                itemResultFL.Message = "the detection type name is empty.";
-                return itemResultFL;
+                ItemRepairResult failedResult = new ItemRepairResult();
+                failedResult.Id = detectionItemInfo.Id;
+                failedResult.IsSuccessed = false;
+                failedResult.Status = -1;
+                failedResult.Code = 3;
+                failedResult.Message = "the detection type name is empty.";
+                return failedResult;
             }
             ItemRepairResult itemResult = null;
             try
@@ -234,35 +234,32 @@ namespace Kingdee.BOS.App.Guard.Caller
                     RepairedResult detectionResult = repairer.Repair(detectionContext);
                     if (detectionResult != null)
                     {
-                        ItemRepairResult itemResult1 = new ItemRepairResult();
-                        itemResult1.Id = detectionItemInfo.Id;
+                        itemResult = new ItemRepairResult();
+                        itemResult.Id = detectionItemInfo.Id;
                         // Code is not copied from the repairer's result, so a repairer-run item
                         // keeps the default Code of ItemRepairResult.
-                        itemResult1.IsSuccessed = detectionResult.IsSuccessed;
-                        itemResult1.Status = detectionResult.Status;
-                        itemResult1.Message = detectionResult.Message;
-                        itemResult = itemResult1;
+                        itemResult.IsSuccessed = detectionResult.IsSuccessed;
+                        itemResult.Status = detectionResult.Status;
+                        itemResult.Message = detectionResult.Message;
                     }
                     else
                     {
-                        ItemRepairResult itemResult2 = new ItemRepairResult();
-                        itemResult2.Id = detectionItemInfo.Id;
-                        itemResult2.IsSuccessed = false;
-                        itemResult2.Status = -1;
-                        itemResult2.Code = 2;
-                        itemResult2.Message = "the detection repair result is null.";
-                        itemResult = itemResult2;
+                        itemResult = new ItemRepairResult();
+                        itemResult.Id = detectionItemInfo.Id;
+                        itemResult.IsSuccessed = false;
+                        itemResult.Status = -1;
+                        itemResult.Code = 2;
+                        itemResult.Message = "the detection repair result is null.";
                     }
                 }
                 else
                 {
-                    ItemRepairResult itemResult3 = new ItemRepairResult();
-                    itemResult3.Id = detectionItemInfo.Id;
-                    itemResult3.IsSuccessed = false;
-                    itemResult3.Status = -1;
-                    itemResult3.Code = 2;
-                    itemResult3.Message = "the detection object not exist.";
-                    itemResult = itemResult3;
+                    itemResult = new ItemRepairResult();
+                    itemResult.Id = detectionItemInfo.Id;
+                    itemResult.IsSuccessed = false;
+                    itemResult.Status = -1;
+                    itemResult.Code = 2;
+                    itemResult.Message = "the detection object not exist.";
 
 
                     // This log line prints DetectTypeName, not RepairTypeName, although the label
@@ -273,12 +270,11 @@ namespace Kingdee.BOS.App.Guard.Caller
             }
             catch (Exception ex)
             {
-                ItemRepairResult itemResult4 = new ItemRepairResult();
-                itemResult4.Id = detectionItemInfo.Id;
-                itemResult4.IsSuccessed = false;
-                itemResult4.Status = -1;
-                itemResult4.Code = 1;
-                itemResult = itemResult4;
+                itemResult = new ItemRepairResult();
+                itemResult.Id = detectionItemInfo.Id;
+                itemResult.IsSuccessed = false;
+                itemResult.Status = -1;
+                itemResult.Code = 1;
                 LogHelper.Info("the detection item repair is error.msg:{0}", ex.Message);
                 LogHelper.Info(true, "the detection item repair is error.msg:{0},stack:{1}", ex.Message, ex.ToString());
             }

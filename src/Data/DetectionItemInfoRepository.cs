@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Guard.Utils;
-using SystemEx = Kingdee.BOS.Util;
 using System.Linq;
 using System.IO;
 
@@ -98,7 +97,7 @@ namespace Kingdee.BOS.App.Guard.Data
                 // The detect type comes from the first component whose detectTypeName is
                 // non-empty, not necessarily the first component. Its fileName gives the assembly
                 // name without extension, so "a.b.dll" becomes "a.b".
-                var firstDetTypNameCK = checkList.FirstOrDefault(c => { return !SystemEx.StringUtils.IsEmpty(c.detectTypeName); });
+                var firstDetTypNameCK = checkList.FirstOrDefault(c => { return !StringUtils.IsEmpty(c.detectTypeName); });
                 if (firstDetTypNameCK != null)
                 {
                     detecttypename = firstDetTypNameCK.detectTypeName;
@@ -109,7 +108,7 @@ namespace Kingdee.BOS.App.Guard.Data
                 // The repair type is searched for on its own, so it may come from a different
                 // component than the detect type. The repair assembly name stays an empty string
                 // when no component names a repair type.
-                var firstRepTypNameCK = checkList.FirstOrDefault(c => { return !SystemEx.StringUtils.IsEmpty(c.repairTypeName); });
+                var firstRepTypNameCK = checkList.FirstOrDefault(c => { return !StringUtils.IsEmpty(c.repairTypeName); });
                 if (firstRepTypNameCK != null)
                 {
                     repairtypename = firstRepTypNameCK.repairTypeName;
@@ -120,9 +119,9 @@ namespace Kingdee.BOS.App.Guard.Data
 
                 // Id, name and detect type are required. The repair type is optional and may stay
                 // null.
-                if (SystemEx.StringUtils.IsEmpty(id)
-                    || SystemEx.StringUtils.IsEmpty(name)
-                    || SystemEx.StringUtils.IsEmpty(detecttypename)
+                if (StringUtils.IsEmpty(id)
+                    || StringUtils.IsEmpty(name)
+                    || StringUtils.IsEmpty(detecttypename)
                     )
                 {
                     continue;
@@ -268,9 +267,9 @@ namespace Kingdee.BOS.App.Guard.Data
 
 
 
-                        if (SystemEx.StringUtils.IsEmpty(id)
-                            || SystemEx.StringUtils.IsEmpty(name)
-                            || SystemEx.StringUtils.IsEmpty(detecttypename)
+                        if (StringUtils.IsEmpty(id)
+                            || StringUtils.IsEmpty(name)
+                            || StringUtils.IsEmpty(detecttypename)
                             )
                         {
                             continue;

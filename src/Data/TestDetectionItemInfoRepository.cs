@@ -2,11 +2,11 @@ using Kingdee.BOS.Guard.Core.Detection;
 using Kingdee.BOS.Guard.Core.Log;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Util;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Text;
-using SystemEx = System;
-using IOEx = System.IO;
 
 namespace Kingdee.BOS.App.Guard.Data
 {
@@ -80,17 +80,16 @@ namespace Kingdee.BOS.App.Guard.Data
             // and returns an empty string instead of throwing.
             try
             {
-                Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                using (IOEx::Stream lstream = myAssembly.GetManifestResourceStream(resourceKey))
-                using (IOEx::StreamReader reader = new IOEx::StreamReader(lstream, Encoding.UTF8))
+                Assembly myAssembly = Assembly.GetExecutingAssembly();
+                using (Stream stream = myAssembly.GetManifestResourceStream(resourceKey))
+                using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
                 {
-                    var text = reader.ReadToEnd();
-                    return text;
+                    return reader.ReadToEnd();
                 }
             }
-            catch (SystemEx::Exception e)
+            catch (Exception e)
             {
-                Kingdee.BOS.Guard.Core.Log.LogHelper.Info("get rersource is error.", e.Message);
+                LogHelper.Info("get rersource is error.", e.Message);
                 return string.Empty;
             }
 

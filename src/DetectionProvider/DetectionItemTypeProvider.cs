@@ -91,12 +91,12 @@ namespace Kingdee.BOS.App.Guard.DetectionProvider
             {
                 // Instantiates by full name through the type's own assembly, which needs a public
                 // parameterless constructor.
-                object obj2 = detectedType.Assembly.CreateInstance(detectedType.FullName);
-                if (null != obj2)
+                object instance = detectedType.Assembly.CreateInstance(detectedType.FullName);
+                if (null != instance)
                 {
                     // The cast throws InvalidCastException if the type does not implement T; the
                     // catch below logs it and null is returned.
-                    return (T)obj2;
+                    return (T)instance;
                 }
              }
             catch (Exception ex)

@@ -215,12 +215,11 @@ namespace Kingdee.BOS.App.Guard.Worker
                 }
             }
 
-            DateTime dt1;
             if (listRemovedKey.Count > 0)
             {
                 foreach (string strKey in listRemovedKey)
                 {
-                    this.TryRemove(strKey, out dt1);
+                    this.TryRemove(strKey, out _);
                 }
             }
         }

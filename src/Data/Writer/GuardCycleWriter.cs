@@ -26,10 +26,10 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
         {
             // Any existing cycle row switches to update mode, and the update has no WHERE clause,
             // so the table is treated as holding a single cycle.
-            string text = @"SELECT FID FROM T_BAS_GUARDCYCLE";
+            string sql = @"SELECT FID FROM T_BAS_GUARDCYCLE";
 
             bool result = false;
-            using (var reader = DBUtils.ExecuteReader(this.Context, text, CommandType.Text))
+            using (var reader = DBUtils.ExecuteReader(this.Context, sql, CommandType.Text))
             {
                 if (reader.Read())
                 {
@@ -281,16 +281,16 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
 
             List<SqlParam> guardSql = new List<SqlParam>();
 
-            string condition = @"DELETE FROM T_BAS_GUARDDETECTRESULT WHERE FDETECTTIME < @ENDTIME";
+            string guardCondition = @"DELETE FROM T_BAS_GUARDDETECTRESULT WHERE FDETECTTIME < @ENDTIME";
             guardSql.Add(new SqlParam("@ENDTIME", KDDbType.DateTime, endTime));
 
             if (isStartTime)
             {
-                condition += " AND FDETECTTIME > @STARTTIME";
+                guardCondition += " AND FDETECTTIME > @STARTTIME";
                 guardSql.Add(new SqlParam("@STARTTIME", KDDbType.DateTime, startTime));
             }
 
-            sqlObject.Add(new SqlObject(condition, guardSql));
+            sqlObject.Add(new SqlObject(guardCondition, guardSql));
 
             #endregion
 
@@ -300,16 +300,16 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
 
             // Details are matched on their own begin time, not on their parent result, so a detail
             // can outlive or precede its result's removal near the bounds.
-            string condition2 = @"DELETE FROM T_BAS_GUARDDETECTDETAIL WHERE FBEGINTIME < @ENDTIME";
+            string detectCondition = @"DELETE FROM T_BAS_GUARDDETECTDETAIL WHERE FBEGINTIME < @ENDTIME";
             detectSql.Add(new SqlParam("@ENDTIME", KDDbType.DateTime, endTime));
 
             if (isStartTime)
             {
-                condition2 += " AND FBEGINTIME > @STARTTIME";
+                detectCondition += " AND FBEGINTIME > @STARTTIME";
                 detectSql.Add(new SqlParam("@STARTTIME", KDDbType.DateTime, startTime));
             }
 
-            sqlObject.Add(new SqlObject(condition2, detectSql));
+            sqlObject.Add(new SqlObject(detectCondition, detectSql));
 
             #endregion
 
@@ -318,16 +318,16 @@ namespace Kingdee.BOS.App.Guard.Data.Writer
             List<SqlParam> repairSql = new List<SqlParam>();
 
             // Repair results are filtered on their creation time with the same range.
-            string condition3 = @"DELETE FROM T_BAS_GUARWORKERRESULT WHERE FCREATETIME < @ENDTIME";
+            string repairCondition = @"DELETE FROM T_BAS_GUARWORKERRESULT WHERE FCREATETIME < @ENDTIME";
             repairSql.Add(new SqlParam("@ENDTIME", KDDbType.DateTime, endTime));
 
             if (isStartTime)
             {
-                condition3 += " AND FCREATETIME > @STARTTIME";
+                repairCondition += " AND FCREATETIME > @STARTTIME";
                 repairSql.Add(new SqlParam("@STARTTIME", KDDbType.DateTime, startTime));
             }
 
-            sqlObject.Add(new SqlObject(condition3, repairSql));
+            sqlObject.Add(new SqlObject(repairCondition, repairSql));
 
             #endregion
 
