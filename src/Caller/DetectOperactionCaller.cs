@@ -101,7 +101,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                         IsSuccessed = false,
                         RepairStatus = 0,
                         Status = -1,
-                        Code = 3
+                        Code = RepairStateCode.DetectionOvertime
                     };
                 }
                 itemResults.Add(itemResult);
@@ -161,7 +161,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                         IsSuccessed = false,
                         RepairStatus = 0,
                         Status = -1,
-                        Code = 3,
+                        Code = RepairStateCode.DetectionOvertime,
                         Message = "the detection check is error."
                     };
                 }
@@ -205,7 +205,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                     IsSuccessed = false,
                     RepairStatus = 0,
                     Status = -1,
-                    Code = 3,
+                    Code = RepairStateCode.DetectionOvertime,
                     Message = "the detection type name is empty.",
                     BeginTime = beginTime,
                     EndTime = endTime
@@ -247,7 +247,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                             IsSuccessed = false,
                             RepairStatus = 0,
                             Status = -1,
-                            Code = 2,
+                            Code = RepairStateCode.DetectionUncertain,
                             Message = "the detection result is null."
                         };
                     }
@@ -261,7 +261,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                         IsSuccessed = false,
                         RepairStatus = 0,
                         Status = -1,
-                        Code = 2,
+                        Code = RepairStateCode.DetectionUncertain,
                         Message = "the detection object not exist."
                     };
                     LogHelper.Info(true, "the detect operaction detection item  check instance is not exists. detecttypename:{0}.", detectionItemInfo.DetectTypeName);
@@ -278,7 +278,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                     IsSuccessed = false,
                     RepairStatus = 0,
                     Status = -1,
-                    Code = 1
+                    Code = RepairStateCode.DetectionException
                 };
                 LogHelper.Info("the detection item check is error.msg:{0}", erro.Message);
                 LogHelper.Info(true, "the detection item check is error.msg:{0},stack:{1}", erro.Message, erro.ToString());

@@ -110,7 +110,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                     itemResult.Id = itemId;
                     itemResult.IsSuccessed = false;
                     itemResult.Status = -1;
-                    itemResult.Code = 3;
+                    itemResult.Code = RepairStateCode.DetectionOvertime;
                     itemResult.Message = "the detection type name is empty.";
                 }
                 // IsPartSuccessed is only ever cleared here, never set; its starting value comes
@@ -170,7 +170,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                     itemResult.Id = detectionItemInfo.Id;
                     itemResult.IsSuccessed = false;
                     itemResult.Status = -1;
-                    itemResult.Code = 3;
+                    itemResult.Code = RepairStateCode.DetectionOvertime;
                     itemResult.Message = "the detection repair is error.";
                 }
                 itemResult.ElapsedMS = sw.ElapsedMilliseconds;
@@ -217,7 +217,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                 failedResult.Id = detectionItemInfo.Id;
                 failedResult.IsSuccessed = false;
                 failedResult.Status = -1;
-                failedResult.Code = 3;
+                failedResult.Code = RepairStateCode.DetectionOvertime;
                 failedResult.Message = "the detection type name is empty.";
                 return failedResult;
             }
@@ -248,7 +248,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                         itemResult.Id = detectionItemInfo.Id;
                         itemResult.IsSuccessed = false;
                         itemResult.Status = -1;
-                        itemResult.Code = 2;
+                        itemResult.Code = RepairStateCode.DetectionUncertain;
                         itemResult.Message = "the detection repair result is null.";
                     }
                 }
@@ -258,7 +258,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                     itemResult.Id = detectionItemInfo.Id;
                     itemResult.IsSuccessed = false;
                     itemResult.Status = -1;
-                    itemResult.Code = 2;
+                    itemResult.Code = RepairStateCode.DetectionUncertain;
                     itemResult.Message = "the detection object not exist.";
 
 
@@ -274,7 +274,7 @@ namespace Kingdee.BOS.App.Guard.Caller
                 itemResult.Id = detectionItemInfo.Id;
                 itemResult.IsSuccessed = false;
                 itemResult.Status = -1;
-                itemResult.Code = 1;
+                itemResult.Code = RepairStateCode.DetectionException;
                 LogHelper.Info("the detection item repair is error.msg:{0}", ex.Message);
                 LogHelper.Info(true, "the detection item repair is error.msg:{0},stack:{1}", ex.Message, ex.ToString());
             }

@@ -35,7 +35,7 @@ namespace Kingdee.BOS.App.Guard.Controller
             bool isFuncPermission = IsFuncPermissionAuthed(ctx);
             if (!isFuncPermission)
             {
-                rInfo.Code = 10002;
+                rInfo.Code = ErrorCode.Denied;
                 rInfo.IsSuccessed = false;
                 rInfo.Message = "当前用户无星空卫士功能权限";
                 return rInfo;

@@ -8,6 +8,7 @@ using Kingdee.BOS.Guard.Core.Cycle;
 using Kingdee.BOS.Guard.Core.Detection;
 using Kingdee.BOS.Guard.Core.Utils;
 using Kingdee.BOS.Guard.Entity;
+using Kingdee.BOS.Guard.Entity.Enums;
 using Kingdee.BOS.Guard.ServiceFacade;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.MessageCenter.Model;
@@ -175,9 +176,9 @@ namespace Kingdee.BOS.App.Guard.Cycle
                 return null;
             }, result =>
             {
-                // Notifications go out only for ExecuteType "0". Other execution types still store
-                // their results but send no message.
-                if (result.IsSuccessed && StringUtils.EqualsIgnoreCase(ExecuteType, "0"))
+                // Notifications go out only for automatic runs. Other execution types still store their
+                // results but send no message.
+                if (result.IsSuccessed && StringUtils.EqualsIgnoreCase(ExecuteType, GuardExecuteType.AutoExcute.ToString()))
                 {
                     ProcessSuccess(ctx, result);
                 }
